@@ -13,26 +13,6 @@ using System.Threading;
 namespace Ixtelin.Daltevia.Settings
 {
 	/// <summary>
-	/// One-way converter that upper-cases the bound value with invariant casing rules. The value
-	/// must not be null, because ToString is called on it directly.
-	/// </summary>
-	class ToUpperStringConverter : IValueConverter
-	{
-		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			return (value.ToString().ToUpperInvariant());
-		}
-
-		/// <summary>
-		/// Converting back is not supported, so bind this only one way.
-		/// </summary>
-		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			throw new NotSupportedException();
-		}
-	}
-
-	/// <summary>
 	/// Interaction logic for ChangePasswordDlg.xaml
 	/// </summary>
 	public partial class ChangePasswordDlg : Window

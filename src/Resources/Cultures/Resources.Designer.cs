@@ -453,7 +453,9 @@ namespace Ixtelin.Daltevia.Settings
 
     public enum AccountCreationStatus { SUCCESS, FAIL, CLOSED, CANCELLED };
 
-    public enum LoadingState { VERIFY_ACCOUNT, SYNC_SETTINGS };
+    public enum ToSStatus { ACCEPT, DECLINE, BACK, ERROR };
+
+    public enum LoadingState { VERIFY_ACCOUNT, SYNC_SETTINGS, CHECKING_FOR_UPDATES };
 
     public enum UpdateStatus { New, Installed, HasUpdates };
 
