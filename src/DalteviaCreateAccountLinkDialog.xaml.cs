@@ -34,7 +34,7 @@ namespace Ixtelin.Daltevia.Settings
             Hyperlink hyperlink = new Hyperlink(link);
 
             // Throws if the resource string is missing or not an absolute URI.
-            hyperlink.NavigateUri = new Uri(Ixtelin.Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("URL_CREATE_RAZERID"));
+            hyperlink.NavigateUri = new Uri(Ixtelin.Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("URL_CREATE_IXTELINID"));
             // Outside a navigation host the Hyperlink does not navigate by itself, so this handler
             // opens it.
             hyperlink.RequestNavigate += new RequestNavigateEventHandler(Hyperlink_RequestNavigate);

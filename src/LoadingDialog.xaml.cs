@@ -105,7 +105,7 @@ namespace Ixtelin.Daltevia.Settings
                 {
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
-                    bi.UriSource = new Uri("/RzSynapseLoginUI;component/Resources/Ixtelin/load_0" + i.ToString() + ".png", UriKind.Relative);
+                    bi.UriSource = new Uri("/Ixtelin.Daltevia.Settings;component/Resources/Ixtelin/load_0" + i.ToString() + ".png", UriKind.Relative);
                     bi.EndInit();
                     loadingImages.Add(bi);
                 }

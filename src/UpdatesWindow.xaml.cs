@@ -114,7 +114,7 @@ namespace Ixtelin.Daltevia.Settings
                 case (int)Division.swtor_ptr:
                 case (int)Division.swtor_sb:
                     {
-                        Uri resourceLocater = new Uri("Dictionary/DalteviaSettingsDictionary_SWTOR-Dynamic.xaml", System.UriKind.RelativeOrAbsolute);
+                        Uri resourceLocater = new Uri("/Ixtelin.Daltevia.Settings;component/Dictionary/DalteviaSettingsDictionary_SWTOR-Dynamic.xaml", System.UriKind.RelativeOrAbsolute);
 						ResourceDictionary resourceDictionary = Application.LoadComponent(resourceLocater) as ResourceDictionary;
                         // Clear drops any merged dictionaries before the themed one goes in.
                         // DynamicResource users pick up the new keys. StaticResource values
