@@ -83,11 +83,11 @@ namespace Ixtelin.Daltevia.Settings
 
 		#region Data Members...
 
-		private static LoadingDialog	loadingDlg	= null;
+		private static LoadingDialog	loadingDlg;
 		private static Thread			loadingThread = null;
 		private static object			loadingLock	= new object();
 
-		private static DataSyncDialog	dataSyncDlg	= null;
+		private static DataSyncDialog	dataSyncDlg;
 		private static DataSyncAction?	dataSyncAction = null;
 		private static int				dlgSeqNmbr	= -1;
 
@@ -96,8 +96,8 @@ namespace Ixtelin.Daltevia.Settings
 		#region Cached dialogs...
 
 		private static IntPtr _dalteviaMsgHandle;
-		private static DalteviaLoginDialog dalteviaLoginDlg = null;
-		private static Window dlgUpdates = null;
+		private static DalteviaLoginDialog dalteviaLoginDlg;
+		private static Window dlgUpdates;
 	
 		#endregion...
 
