@@ -45,9 +45,15 @@ namespace Ixtelin.Storage
         public int UpdatesCompleted { get; set; }
         public int UpdatesRequired { get; set; }
 
+        /// <summary>
+        /// The version an attached device reports; empty, and false, when it is not attached.
+        /// </summary>
         public static bool GetFirmwareVersion(uint vid, uint pid, out string version)
         {
-            return AttachedDevices.TryGetValue((vid, pid), out version);
+            if (AttachedDevices.TryGetValue((vid, pid), out version))
+                return true;
+            version = string.Empty;
+            return false;
         }
     }
 }
