@@ -23,7 +23,7 @@ namespace Ixtelin.Storage
 
         public string LoggedInAs { get; private set; }
         public string EMailAddress { get; private set; }
-        public AccountStatus Status { get; set; }
+        public AccountStatus Status { get; private set; }
 
         internal string Password { get; private set; }
         internal bool HasTOSConsent { get; set; }

@@ -7,7 +7,7 @@ namespace Ixtelin.Daltevia.Settings.Tests
 {
     public class UpdatesTests
     {
-        private const uint Vendor = 0x1532;
+        private const uint Vendor = 0x2A1B;
 
         private static UpdaterWorkItem Item(string name, string moduleType, ulong pid, ulong priority, string version,
             string notes = "", UpdaterWorkResult result = UpdaterWorkResult.NotRun, string packageVersion = "")
@@ -160,7 +160,7 @@ namespace Ixtelin.Daltevia.Settings.Tests
             UpdaterWorkItem mouseFirst = Item("Mouse", "Firmware", 42, 1, "1.1", "Mouse one.");
             UpdaterWorkItem skipped = Item("Headset", "Firmware", 44, 1, "1.1", "Not chosen.");
             foreach (UpdaterWorkItem device in new[] { mouseLater, keyboard, mouseFirst, skipped })
-                device.UpdateItem.USBVidPidList.Add("1532:00" + device.UpdateItem.USBProductID);
+                device.UpdateItem.USBVidPidList.Add("2A1B:00" + device.UpdateItem.USBProductID);
             foreach (UpdaterWorkItem chosen in new[] { core, mouseLater, keyboard, mouseFirst })
                 chosen.UpdateAction = UpdaterWorkAction.Update;
             shared.UpdateAction = UpdaterWorkAction.Bring_Your_Own_Firmware;
