@@ -61,7 +61,7 @@ namespace Ixtelin.Storage
         /// </summary>
         public LoginStatus TryAutoLogin()
         {
-            if (!IxtelinLogins.AutoLoginEnabled || IxtelinLogins.LastUser == null)
+            if (!IxtelinLogins.AutoLoginEnabled)
                 return LoginStatus.Failed;
             IxtelinUser user = FindAccount(IxtelinLogins.LastUser, IxtelinLogins.LastPassword);
             if (user == null)
