@@ -1,4 +1,5 @@
 // Stand-in for the vendor's sign-in service client (Ixtelin.Storage): an account kept in memory.
+using System;
 using System.Collections.Generic;
 
 namespace Ixtelin.Storage
@@ -27,6 +28,8 @@ namespace Ixtelin.Storage
 
         internal string Password { get; private set; }
         internal bool HasTOSConsent { get; set; }
+        internal int FailedAttempts { get; set; }
+        internal DateTime LockedUntil { get; set; }
 
         public ChangePasswordResponse ChangePassword(string oldPassword, string newPassword, string confirmPassword)
         {

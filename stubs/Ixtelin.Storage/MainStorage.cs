@@ -11,6 +11,9 @@ namespace Ixtelin.Storage
         internal const string ERROR_REGISTERED = "4110";
         internal const string ERROR_PASSWORDS_DIFFER = "4111";
         internal const string ERROR_TOKEN = "4003";
+        internal const string ERROR_LOCKED = "4124";
+        private const int LOCK_AFTER_ATTEMPTS = 5;
+        private const int LOCK_MINUTES = 15;
         private const string TOS_SCOPE = "tos";
 
         private readonly Dictionary<string, IxtelinUser> accounts = new Dictionary<string, IxtelinUser>(StringComparer.OrdinalIgnoreCase);
@@ -37,6 +40,20 @@ namespace Ixtelin.Storage
 
         public LoginResponse Authenticate(LoginRequest request)
         {
+            IxtelinUser account;
+            if (request.Username != null && accounts.TryGetValue(request.Username, out account))
+            {
+                bool wrongPassword = account.Password != request.Password;
+                if (account.LockedUntil <= DateTime.UtcNow)
+                    account.FailedAttempts = wrongPassword ? account.FailedAttempts + 1 : 0;
+                if (account.FailedAttempts == LOCK_AFTER_ATTEMPTS)
+                {
+                    account.FailedAttempts = 0;
+                    account.LockedUntil = DateTime.UtcNow.AddMinutes(LOCK_MINUTES);
+                }
+                if (account.LockedUntil > DateTime.UtcNow)
+                    return wrongPassword ? Failure(ERROR_CREDENTIALS, ERROR_LOCKED) : Failure(ERROR_LOCKED);
+            }
             IxtelinUser user = FindAccount(request.Username, request.Password);
             if (user == null)
                 return Failure(ERROR_CREDENTIALS);
@@ -124,10 +141,10 @@ namespace Ixtelin.Storage
             return user;
         }
 
-        private static LoginResponse Failure(string errorCode)
+        private static LoginResponse Failure(params string[] errorCodes)
         {
             LoginResponse response = new LoginResponse { Status = LoginStatus.Failed, ResponseCode = 401, ResponseMessage = "Sign-in failed" };
-            response.ErrorCodes.Add(errorCode);
+            response.ErrorCodes.AddRange(errorCodes);
             return response;
         }
     }
