@@ -40,22 +40,21 @@ namespace Ixtelin.Storage
 
         public LoginResponse Authenticate(LoginRequest request)
         {
-            IxtelinUser account;
-            if (request.Username != null && accounts.TryGetValue(request.Username, out account))
+            IxtelinUser user;
+            if (request.Username == null || !accounts.TryGetValue(request.Username, out user))
+                return Failure(ERROR_CREDENTIALS);
+            DateTime now = DateTime.UtcNow;
+            bool wrongPassword = user.Password != request.Password;
+            if (user.LockedUntil <= now)
+                user.FailedAttempts = wrongPassword ? user.FailedAttempts + 1 : 0;
+            if (user.FailedAttempts == LOCK_AFTER_ATTEMPTS)
             {
-                bool wrongPassword = account.Password != request.Password;
-                if (account.LockedUntil <= DateTime.UtcNow)
-                    account.FailedAttempts = wrongPassword ? account.FailedAttempts + 1 : 0;
-                if (account.FailedAttempts == LOCK_AFTER_ATTEMPTS)
-                {
-                    account.FailedAttempts = 0;
-                    account.LockedUntil = DateTime.UtcNow.AddMinutes(LOCK_MINUTES);
-                }
-                if (account.LockedUntil > DateTime.UtcNow)
-                    return wrongPassword ? Failure(ERROR_CREDENTIALS, ERROR_LOCKED) : Failure(ERROR_LOCKED);
+                user.FailedAttempts = 0;
+                user.LockedUntil = now.AddMinutes(LOCK_MINUTES);
             }
-            IxtelinUser user = FindAccount(request.Username, request.Password);
-            if (user == null)
+            if (user.LockedUntil > now)
+                return wrongPassword ? Failure(ERROR_CREDENTIALS, ERROR_LOCKED) : Failure(ERROR_LOCKED);
+            if (wrongPassword)
                 return Failure(ERROR_CREDENTIALS);
             if (!user.HasTOSConsent)
                 return new LoginResponse { Status = LoginStatus.TOSConsentRequired, ResponseCode = 403, ResponseMessage = "User Consent required", TosScope = TOS_SCOPE };
