@@ -136,6 +136,7 @@ namespace Ixtelin.Daltevia.Settings
 				IxtelinLogins.AddLogin(user.EMailAddress, txtNewPassword.Password, true);
 
 				//Close form
+				this.DialogResult = true;
 				this.Close();
 			}
 			else
@@ -340,7 +341,7 @@ namespace Ixtelin.Daltevia.Settings
 				// anything. The new box keeps its own error.
 				if (this.txtNewPassword.Password.Length >= 8 && this.txtConfirmPassword.Password.Length >= 8)
 				{
-					if (this.txtConfirmPassword.Password.CompareTo(this.txtNewPassword.Password) != 0)
+					if (string.CompareOrdinal(this.txtConfirmPassword.Password, this.txtNewPassword.Password) != 0)
 					{
 						this.m_ErrorMessage = Settings.Resources.Cultures.Resources.ResourceManager.GetString(Dialogs.ERROR_INVALID_PASSWORD_NOTMATCH);
 						this.SetError(new List<Control> { this.txtConfirmPassword, this.txtNewPassword }, this.lblPasswordError);

@@ -305,7 +305,7 @@ namespace Ixtelin.Daltevia.Settings
                 // message. That leaves the error from the new-password check in place.
                 if (txtNewPassword.Password.Length >= 8 && txtConfirmPassword.Password.Length >= 8)
                 {
-                    if (txtConfirmPassword.Password.CompareTo(txtNewPassword.Password) != 0)
+                    if (string.CompareOrdinal(txtConfirmPassword.Password, txtNewPassword.Password) != 0)
                     {
                         m_ErrorMessage =
                             Ixtelin.Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("ERROR_INVALID_PASSWORD_NOTMATCH");

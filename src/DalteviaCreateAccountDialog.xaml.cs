@@ -234,7 +234,7 @@ namespace Ixtelin.Daltevia.Settings
 				return false;
 			}
 
-			string expression = @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$";
+			string expression = @"^([a-zA-Z0-9_\-\.\+]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
 			System.Text.RegularExpressions.Regex newRegex = new System.Text.RegularExpressions.Regex(expression);
 
 			if (newRegex.IsMatch(email) == false)
@@ -268,7 +268,7 @@ namespace Ixtelin.Daltevia.Settings
 				// instead of being replaced by a mismatch message.
 				if (txtPassword.Password.Length >= 8 && txtConfirmPassword.Password.Length >= 8)
 				{
-					if (txtConfirmPassword.Password.CompareTo(txtPassword.Password) != 0)
+					if (string.CompareOrdinal(txtConfirmPassword.Password, txtPassword.Password) != 0)
 					{
 						m_ErrorMessage = Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString(Dialogs.ERROR_INVALID_PASSWORD_NOTMATCH);
 						this.SetError(new List<Control>() { txtConfirmPassword, txtPassword }, lblPasswordError);

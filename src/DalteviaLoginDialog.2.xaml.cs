@@ -304,9 +304,9 @@ namespace Ixtelin.Daltevia.Settings
                 return false;
             }
 
-            string validValidEmailPattern = @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}" +
+            string validValidEmailPattern = @"^([a-zA-Z0-9_\-\.\+]+)@((\[[0-9]{1,3}" +
 										@"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\" +
-										@".)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$";
+										@".)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
             Regex regex = new Regex(validValidEmailPattern);
 
             if (!regex.IsMatch(userName))
@@ -367,6 +367,8 @@ namespace Ixtelin.Daltevia.Settings
             //error label would overlap the box, so reduce fontsize if the length of errormessage >41
             if (errorMessage.Length > 41)
                 labelError.FontSize = 8;
+            else
+                labelError.ClearValue(Control.FontSizeProperty);
             //set error message
             labelError.Content = errorMessage;
             labelError.Visibility = Visibility.Visible;

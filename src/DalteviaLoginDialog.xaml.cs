@@ -307,21 +307,26 @@ namespace Ixtelin.Daltevia.Settings
             } 
             else
             {
-                ClearError(new List<Control>() { txtPassword }, lblError);
+                // Only the box is restyled: the label may still show the e-mail error.
+                txtPassword.Style = m_PBoxStyleNormal;
                 valid = true;
             }
             return valid;
         }
 
         /// <summary>
-        /// Messages longer than 41 characters are shown at 8pt so they fit the label. Always
-        /// returns true.
+        /// Messages longer than 41 characters are shown at 8pt so they fit the label, shorter ones
+        /// at the default size. Always returns true.
         /// </summary>
         private bool SetError(List<Control> currentControl, Label labelError, string errorMessage)
         {
             if (errorMessage.Length > 41)
             {
                 labelError.FontSize = 8;
+            }
+            else
+            {
+                labelError.ClearValue(Control.FontSizeProperty);
             }
 
             labelError.Content = errorMessage;
@@ -541,6 +546,8 @@ namespace Ixtelin.Daltevia.Settings
             // call is made.
             if (readTokens.Count == 0 || String.IsNullOrEmpty(consentToken))
             {
+                Cursor = Cursors.Arrow;
+                Dialogs.HideLoadingDialog();
                 SetError(new List<Control>() { txtUserName, txtPassword }, lblError, "Invalid tokens.");
                 btnOK.Focus();
             }

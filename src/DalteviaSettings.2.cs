@@ -146,7 +146,8 @@ namespace Ixtelin.Daltevia.Settings
 
                 //Get current version installed on PC
                 UpdaterWorkItem currentPackageDetails = Previous.WorkList.Find(p => p.UpdateItem.DisplayName.Equals(item.UpdateItem.DisplayName));
-                patchVersion = (String.IsNullOrEmpty(currentPackageDetails.UpdateItem.PackageVersion)) ? currentPackageDetails.UpdateItem.Version : currentPackageDetails.UpdateItem.PackageVersion;
+                if (currentPackageDetails != null)
+                    patchVersion = (String.IsNullOrEmpty(currentPackageDetails.UpdateItem.PackageVersion)) ? currentPackageDetails.UpdateItem.Version : currentPackageDetails.UpdateItem.PackageVersion;
 
                 packages.Add(new PackageUpdates()
                 {
@@ -309,7 +310,7 @@ namespace Ixtelin.Daltevia.Settings
             UpdaterWorkList previous = UpdaterWorkList.Previous;
             Pids = new int[] { };
 
-            if (current == null || current.UpdatesCompleted >= current.UpdatesRequired)
+            if (current == null || previous == null || current.UpdatesCompleted >= current.UpdatesRequired)
             {
                 return false;
             }
@@ -318,8 +319,6 @@ namespace Ixtelin.Daltevia.Settings
                                                                        where c.UpdateItem.USBProductID != 0
                                                                        select new Tuple<string, ulong>(c.UpdateItem.DisplayName, c.UpdateItem.USBProductID);
 
-            // previous is dereferenced here without a null check, unlike the other callers of
-            // UpdaterWorkList.Previous.
             IEnumerable<Tuple<string, ulong>> previousDevicesDetected = from p in previous.WorkList
                                                                         select new Tuple<string, ulong>(p.UpdateItem.DisplayName, p.UpdateItem.USBProductID);
 
@@ -387,7 +386,8 @@ namespace Ixtelin.Daltevia.Settings
                 buffer = buffer + string.Format("{0:d2}.", Convert.ToInt32(s));
             }
 
-            string chopped = buffer.TrimEnd('.').Substring(0, 8);
+            buffer = buffer.TrimEnd('.');
+            string chopped = buffer.Substring(0, Math.Min(8, buffer.Length));
             firmwareVersion = chopped.TrimStart('0');
 
             return bResult;

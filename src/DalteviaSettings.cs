@@ -147,7 +147,9 @@ namespace Ixtelin.Daltevia.Settings
                     string version = string.Empty;
                     var sum = prevWorkList.WorkList.Find(p => p.UpdateItem.DisplayName.Equals(item.UpdateItem.DisplayName));
                     // PackageVersion is preferred, and the plain Version is used when it is empty.
-                    version = string.IsNullOrEmpty(sum.UpdateItem.PackageVersion) ? sum.UpdateItem.Version : sum.UpdateItem.PackageVersion;
+                    // A package new since the previous list keeps an empty version.
+                    if (sum != null)
+                        version = string.IsNullOrEmpty(sum.UpdateItem.PackageVersion) ? sum.UpdateItem.Version : sum.UpdateItem.PackageVersion;
 
                     // Entries are appended to the caller's list, and the list is not cleared here.
                     packages.Add(new PackageUpdates()
@@ -380,7 +382,8 @@ namespace Ixtelin.Daltevia.Settings
             {
                 tmpVersion += string.Format("{0:d2}.", Convert.ToInt32(version));
             }
-            firmwareVersion = tmpVersion.TrimEnd('.').Substring(0, 8).TrimStart('0');
+            tmpVersion = tmpVersion.TrimEnd('.');
+            firmwareVersion = tmpVersion.Substring(0, Math.Min(8, tmpVersion.Length)).TrimStart('0');
 
             return ret;
         }

@@ -46,8 +46,7 @@ namespace Ixtelin.Daltevia.Settings
         {
             InitializeComponent();
             this.SyncRequest = syncRequest;
-            // Download is the default, and the close button keeps it, so closing without a choice
-            // still returns true with DownloadFromCloud.
+            // Download is the default. The close button returns false, so it does not choose it.
             this.SyncAction = DataSyncAction.DownloadFromCloud;
 
             // LABEL_SYNC_DATE is a format string that takes the time as {0}.
@@ -76,7 +75,7 @@ namespace Ixtelin.Daltevia.Settings
         #region btnClose_Click
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
+            DialogResult = false;
         }
         #endregion
 

@@ -38,8 +38,6 @@ namespace Ixtelin.Daltevia.Settings
             InitializeComponent();
 
             SyncRequest = syncRequest;
-            // Closing with btnClose leaves this default, so the caller reads SyncFromServer then
-            // too.
             SyncAction = DataSyncAction.SyncFromServer;
 
             // Assigned through the properties so PropertyChanged fires and bound text refreshes.
@@ -64,9 +62,8 @@ namespace Ixtelin.Daltevia.Settings
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            // SyncAction is not changed here, so closing still reports true with the constructor's
-            // default.
-            this.DialogResult = true;
+            // A false result makes ConfirmSync report Dismissed, not a sync.
+            this.DialogResult = false;
         }
 
         #region INotifyPropertyChanged Members

@@ -122,8 +122,7 @@ namespace Ixtelin.Daltevia.Settings
         public static bool ChangePassword(int Pid)
         {
             ChangePasswordDlg dlg = new ChangePasswordDlg(Pid);
-            dlg.ShowDialog();
-            return true;
+            return dlg.ShowDialog() == true;
         }
 
         #endregion
@@ -200,6 +199,7 @@ namespace Ixtelin.Daltevia.Settings
                 loadingThread.SetApartmentState(System.Threading.ApartmentState.STA);
                 _logger.Debug("LoadingDialog::Show::Start");
                 loadingThread.Start();                
+                System.Threading.SpinWait.SpinUntil(() => loadingDlg != null || !loadingThread.IsAlive);
                 _logger.Debug("LoadingDialog::Show::Start complete");
             }
             finally

@@ -188,8 +188,10 @@ namespace Ixtelin.Daltevia.Settings
 						_logger.Debug("IxtelinLogin::TryAutoLogin() Process - Show TOS Confirmation Dialog");
 						// ShowToSDialog returns true when the user must be logged out (declined,
 						// backed out or error), so the result is negated. A declined consent
-						// leaves isLoggedIn false and falls through to the login window below.
+						// logs the user out and falls through to the login window below.
 						isLoggedIn = !ShowToSDialog(tosConsent.Scope);
+						if (!isLoggedIn)
+							Logout();
 					}
 				}
 			}
@@ -338,9 +340,8 @@ namespace Ixtelin.Daltevia.Settings
 					try
 					{
 						_logger.Debug("LoadingDialog::Show::Create dialog");
-						// loadingDlg is written on the dialog thread after the lock in
-						// ShowLoadingDialog has been released, so the field can still be null for
-						// a short time after Start returns.
+						// loadingDlg is written on the dialog thread. ShowLoadingDialog waits,
+						// under its lock, until it is set or the thread has ended.
 						loadingDlg = new LoadingDialog(state, pid);
 
 						_logger.Debug("LoadingDialog::Show::Activate dialog");
@@ -370,6 +371,7 @@ namespace Ixtelin.Daltevia.Settings
 				loadingThread.SetApartmentState(ApartmentState.STA);
 				_logger.Debug("LoadingDialog::Show::Start");
 				loadingThread.Start();
+				SpinWait.SpinUntil(() => loadingDlg != null || !loadingThread.IsAlive);
 				_logger.Debug("LoadingDialog::Show::Start complete");
 			}
 			finally

@@ -87,9 +87,10 @@ namespace Ixtelin.Daltevia.Settings
         public void UpdatesFound()
         {
             _getsFocusElement = UpdateButton;
+            Initialize();
+            ShowLayer(Layers.UpdatesAvailableLayerGrid);
             if (IsActive)
                 Window_Activated(this, null);
-            ShowLayer(Layers.UpdatesAvailableLayerGrid);
         }
 
         public void NoUpdatesFound()
@@ -161,7 +162,7 @@ namespace Ixtelin.Daltevia.Settings
         #region Event Handlers
 
         /// <summary>
-        /// Manual checks skip loading patch notes here.
+        /// Manual checks load patch notes in UpdatesFound instead.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

@@ -76,9 +76,10 @@ namespace Ixtelin.Daltevia.Settings
         {
             // If the window is not active, focus waits for the next Activated event.
             _getsFocusElement = UpdateButton;
+            Initialize();
+            ShowLayer(Layers.UpdatesAvailableLayerGrid);
             if (this.IsActive)
                 Window_Activated(this, null);
-            ShowLayer(Layers.UpdatesAvailableLayerGrid);
         }
 
         public void NoUpdatesFound()
@@ -140,8 +141,7 @@ namespace Ixtelin.Daltevia.Settings
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // Patch notes are loaded only here and only for an automatic check. UpdatesFound does
-            // not load them.
+            // A manual check loads patch notes in UpdatesFound instead.
             if (!_isManualCheck)
                 Initialize();
         }

@@ -250,7 +250,7 @@ namespace Ixtelin.Daltevia.Settings
                 // password check's error stays shown.
                 if (txtPassword.Password.Length >= 8 && txtConfirmPassword.Password.Length >= 8)
                 {
-                    if (txtConfirmPassword.Password.CompareTo(txtPassword.Password) != 0)
+                    if (string.CompareOrdinal(txtConfirmPassword.Password, txtPassword.Password) != 0)
                     {
                         m_ErrorMessage = Ixtelin.Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("ERROR_INVALID_PASSWORD_NOTMATCH");
                         SetError(new List<Control>() { txtConfirmPassword, txtPassword }, lblPasswordError);

@@ -39,6 +39,7 @@ namespace Ixtelin.Daltevia.Settings.Tests
         {
             UpdaterWorkList.AttachedDevices.Clear();
             UpdaterWorkList.AttachedDevices[(Vendor, 42)] = "1.2.3.4";
+            UpdaterWorkList.AttachedDevices[(Vendor, 44)] = "2.1";
             UpdaterWorkList.Previous = List(
                 Item("Mouse Configurator", "Configurator", 42, 100, "1.0", packageVersion: "1.5"),
                 Item("Keyboard Configurator", "Configurator", 43, 100, "2.0"));
@@ -47,7 +48,9 @@ namespace Ixtelin.Daltevia.Settings.Tests
                 Item("Mouse Firmware", "Firmware", 42, 50, "1.02.04", "Fixes clicks. ", UpdaterWorkResult.Succeeded),
                 Item("Mouse Dongle Firmware", "Firmware", 42, 60, "1.02.04", "Fixes pairing."),
                 Item("Keyboard Configurator", "Configurator", 43, 100, "2.1"),
-                Item("Audio Plugin", "Plugin", 0, 10, "1.0"));
+                Item("Audio Plugin", "Plugin", 0, 10, "1.0"),
+                Item("Headset Configurator", "Configurator", 44, 100, "1.0"),
+                Item("Headset Firmware", "Firmware", 44, 50, "2.02"));
             List<PackageUpdates> packages = new List<PackageUpdates>();
 
             Assert.True(DalteviaSettings.GetUpdateInfo(ref packages));
@@ -70,6 +73,11 @@ namespace Ixtelin.Daltevia.Settings.Tests
             Assert.Equal(900u, unavailable.Priority);
             Assert.True(unavailable.Installed);
             Assert.Equal(string.Empty, unavailable.CurrentVersion);
+
+            // A device new since the previous list has no installed version; a two-part
+            // firmware version is shown padded like the others.
+            Assert.Equal(string.Empty, packages.Single(p => p.ProductName == "Headset ").CurrentVersion);
+            Assert.Equal("2.01", packages.Single(p => p.ProductName == "Headset Firmware").CurrentVersion);
         }
 
         [Fact]
