@@ -63,10 +63,10 @@ namespace Ixtelin.Daltevia.Settings
             // defaults.
             switch (Pid)
             {
-                case 42://SWTOR
-                case 43://SWTOR
-                case 44://SWTOR
-                case 49://max payne 3
+                case Pids.PID_SWTOR_MOUSE:
+                case Pids.PID_SWTOR_KB:
+                case Pids.PID_SWTOR_HS:
+                case Pids.PID_SWTOR_WMOUSE:
                     this.Style=(Style)FindResource("SwtorWindow");
                     lblHeader.Style=(Style)FindResource("SwtorHeader");			
 			        lblOldPassword.Style=(Style)FindResource("SwtorSubHeader");

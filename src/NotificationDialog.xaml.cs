@@ -67,10 +67,10 @@ namespace Ixtelin.Daltevia.Settings
         {
             switch (Pid)
             {
-                case 42:
-                case 43:
-                case 44:
-                case 49:
+                case Pids.PID_SWTOR_MOUSE:
+                case Pids.PID_SWTOR_KB:
+                case Pids.PID_SWTOR_HS:
+                case Pids.PID_SWTOR_WMOUSE:
                     lblHeader.Style = (Style)FindResource("SwtorHeader");
                     this.Style = (Style)FindResource("SwtorNotificationWindow");
                     m_stChecked = (Style)FindResource("SwtorSelectedCheckbox");
