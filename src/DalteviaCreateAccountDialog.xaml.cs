@@ -144,25 +144,25 @@ namespace Ixtelin.Daltevia.Settings
 			foreach (string m in messages)
 			{
 				string localizationKey = string.Format("COPError_{0}", m);
-				string messageQ = Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString(localizationKey);
+				string localizedMessage = Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString(localizationKey);
 
-				if (string.IsNullOrEmpty(messageQ))
+				if (string.IsNullOrEmpty(localizedMessage))
 				{
 					// This fallback format takes the raw code as {0}.
-					string messageF = Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("COPErrorNotRecognized");
-					messageQ = string.Format(messageF, m);
+					string notRecognizedFormat = Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("COPErrorNotRecognized");
+					localizedMessage = string.Format(notRecognizedFormat, m);
 				}
 
-				messageQ = messageQ.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+				localizedMessage = localizedMessage.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 
 				switch (m)
 				{
 					case "4110":
-						this.SetError(new List<Control>() { this.txtUserName }, lblError, messageQ);
+						this.SetError(new List<Control>() { this.txtUserName }, lblError, localizedMessage);
 						this.txtUserName.Focus();
 						break;
 					default:
-						this.SetError(new List<Control>() { this.txtUserName }, lblError, messageQ);
+						this.SetError(new List<Control>() { this.txtUserName }, lblError, localizedMessage);
 						this.txtUserName.Focus();
 						break;
 				}
@@ -441,7 +441,7 @@ namespace Ixtelin.Daltevia.Settings
 			// Both terms are translatable, so we can't just hardcode the "left" sentence and "right" sentence.
 
 			int startIndexSub = agreementString.IndexOf(subscriptionAgreement, 0, StringComparison.InvariantCulture);
-			int startIndexPoly = agreementString.IndexOf(privacyPolicy, 0, StringComparison.InvariantCulture);
+			int startIndexPolicy = agreementString.IndexOf(privacyPolicy, 0, StringComparison.InvariantCulture);
 
 			// Clear the panel, keeping the first child
             for (var i = 1; i < wpAgreement.Children.Count; i--, i++)
@@ -499,7 +499,7 @@ namespace Ixtelin.Daltevia.Settings
 
 					currentSentence = "";
 				}
-				else if (i == startIndexPoly)
+				else if (i == startIndexPolicy)
 				{
 					this.CreateLabel(currentSentence);
 					wpAgreement.Children.Add(tb2);

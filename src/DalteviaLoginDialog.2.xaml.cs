@@ -143,8 +143,8 @@ namespace Ixtelin.Daltevia.Settings
             {
                 // Codes map to resource keys by prefix, e.g. tracking "4004" looks up
                 // "COPError_4004".
-                string ssCOPError_ = string.Format("COPError_{0}", tracking);
-                string sCOPError = Settings.Resources.Cultures.Resources.ResourceManager.GetString(ssCOPError_);
+                string sCOPErrorKey = string.Format("COPError_{0}", tracking);
+                string sCOPError = Settings.Resources.Cultures.Resources.ResourceManager.GetString(sCOPErrorKey);
                 if (string.IsNullOrEmpty(sCOPError))
                 {
                     // ERROR: Cannot recognize ...

@@ -17,7 +17,7 @@ namespace Ixtelin.Daltevia.Settings
         /// <summary>
         /// Built in each constructor. CloseLoadingDialog depends on it being set.
         /// </summary>
-        private closeDelegate __closeDialog;
+        private closeDelegate closeDialogHandler;
 
         #region Constructor
         public LoadingDialog()
@@ -26,7 +26,7 @@ namespace Ixtelin.Daltevia.Settings
             // language.
             Thread.CurrentThread.CurrentUICulture = CLocalization.getInstance().getCulture();
             InitializeComponent();
-            this.__closeDialog = new closeDelegate(this.CloseDialog);
+            this.closeDialogHandler = new closeDelegate(this.CloseDialog);
         }
 
 
@@ -34,7 +34,7 @@ namespace Ixtelin.Daltevia.Settings
         {
             Thread.CurrentThread.CurrentUICulture = CLocalization.getInstance().getCulture();
             InitializeComponent();
-            this.__closeDialog = new closeDelegate(this.CloseDialog);
+            this.closeDialogHandler = new closeDelegate(this.CloseDialog);
 
             // Other states leave the status label empty.
             switch (state)
@@ -62,7 +62,7 @@ namespace Ixtelin.Daltevia.Settings
         /// </summary>
         public void CloseLoadingDialog()
         {
-            this.Dispatcher.BeginInvoke(this.__closeDialog, null);
+            this.Dispatcher.BeginInvoke(this.closeDialogHandler, null);
         }
 
         #region Window Events

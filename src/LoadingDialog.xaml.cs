@@ -23,7 +23,7 @@ namespace Ixtelin.Daltevia.Settings
         private const string LABEL_CHECKING_FOR_UPDATES = "LABEL_CHECKING_FOR_UPDATES";
 
         public delegate void closeDelegate();
-        private closeDelegate __closeDialog;
+        private closeDelegate closeDialogHandler;
 
         private IList<BitmapImage> loadingImages = new List<BitmapImage>();
         private int loadingImageIndex = 0;
@@ -32,14 +32,14 @@ namespace Ixtelin.Daltevia.Settings
         {
             Thread.CurrentThread.CurrentUICulture = CLocalization.getInstance().getCulture();
             InitializeComponent();
-            __closeDialog = CloseDialog;
+            closeDialogHandler = CloseDialog;
         }
 
         public LoadingDialog(LoadingState state, uint pid = 0)
         {
             Thread.CurrentThread.CurrentUICulture = CLocalization.getInstance().getCulture();
             InitializeComponent();
-            __closeDialog = CloseDialog;
+            closeDialogHandler = CloseDialog;
 
             switch (state)
             {
@@ -78,7 +78,7 @@ namespace Ixtelin.Daltevia.Settings
 
         public void CloseLoadingDialog()
         {
-            this.Dispatcher.BeginInvoke(__closeDialog);
+            this.Dispatcher.BeginInvoke(closeDialogHandler);
         }
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
