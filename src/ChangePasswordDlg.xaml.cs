@@ -114,11 +114,11 @@ namespace Ixtelin.Daltevia.Settings
 
             IxtelinUser currentUser = Singleton<MainStorage>.Instance.CurrentUser;
 
-            ChangePasswordResponse mResponse =  currentUser.ChangePassword(txtOldPassword.Password,txtNewPassword.Password,txtConfirmPassword.Password);
+            ChangePasswordResponse response =  currentUser.ChangePassword(txtOldPassword.Password,txtNewPassword.Password,txtConfirmPassword.Password);
             
             // The login is updated and the dialog closed only when the service reports no error.
             // Otherwise the dialog stays open and shows the messages.
-            if (mResponse.Status == ChangePasswordStatus.NonError)
+            if (response.Status == ChangePasswordStatus.NonError)
             {
                 
                 IxtelinLogins.AddLogin(currentUser.EMailAddress, txtNewPassword.Password, true);
@@ -130,9 +130,9 @@ namespace Ixtelin.Daltevia.Settings
                 // Entries are joined and split again, so an entry holding comma-separated codes
                 // yields one message per code. An empty list still gives one pass with an empty
                 // code, which is shown through the not-recognized text.
-                String cleanerrors = string.Join(",",mResponse.ErrorCodes.ToArray());
+                String joinedErrorCodes = string.Join(",",response.ErrorCodes.ToArray());
 
-                foreach (String errorCode in  cleanerrors.Split(','))
+                foreach (String errorCode in  joinedErrorCodes.Split(','))
                 {
                     String errorResourceName = String.Format("COPError_{0}", errorCode);
                     String errorMessage = Ixtelin.Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString(errorResourceName);
@@ -197,10 +197,10 @@ namespace Ixtelin.Daltevia.Settings
                 txtNewPassword.Focus();
 
             IsValidConfirmPass = IsValidNewPassword(txtConfirmPassword, "CONFIRM PASSWORD", true);
-            if (IsValidOldPass && IsValidNewPass != false && !IsValidConfirmPass)
+            if (IsValidOldPass && IsValidNewPass && !IsValidConfirmPass)
                 txtConfirmPassword.Focus();
 
-            return (IsValidOldPass && IsValidNewPass != false && IsValidConfirmPass != false) ? true : false;
+            return IsValidOldPass && IsValidNewPass && IsValidConfirmPass;
         }
 
 

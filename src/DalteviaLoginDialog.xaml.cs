@@ -51,8 +51,8 @@ namespace Ixtelin.Daltevia.Settings
             m_PBoxStyleNormal = (Style)FindResource(typeof(System.Windows.Controls.PasswordBox));
             m_PBoxStyleError = (Style)FindResource("RzPBoxError");
 			
-			int lci = Thread.CurrentThread.CurrentUICulture.LCID;
-			switch(lci)
+			int lcid = Thread.CurrentThread.CurrentUICulture.LCID;
+			switch(lcid)
 		    {
 			    case 1049: //ru
 			        btnCreateAccount.FontSize = 8; 
@@ -282,12 +282,10 @@ namespace Ixtelin.Daltevia.Settings
             }
             try
             {
-                MailAddress mailAddress = new MailAddress(email);
+                new MailAddress(email);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ss = ex.Message;
-
                 SetError(new List<Control>() { txtUserName }, lblError);
                 return false;
             }

@@ -99,7 +99,7 @@ namespace Ixtelin.Daltevia.Settings
             // Status and message are set on every outcome, not only on failure.
             status = registerResponse.ResponseCode;
             message = registerResponse.ErrorCodes.Count == 0 ? registerResponse.ResponseMessage : string.Join(",", registerResponse.ErrorCodes.ToArray());
-            ret = registerResponse.Status == RegisterUserStatus.Success ? true : false;
+            ret = registerResponse.Status == RegisterUserStatus.Success;
             return ret;
         }
         //******** Register Page ******************************//
@@ -129,7 +129,7 @@ namespace Ixtelin.Daltevia.Settings
 
             if (prevWorkList != null && workList != null)
             {
-                // check confiturator first
+                // check configurator first
                 var configurator = workList.WorkList.Where(c => c.UpdateItem.USBProductID > 0 && c.UpdateItem.DisplayName.Contains(Resources.Cultures.Resources.TEXT_CONFIGURATOR));
                 foreach (var item in configurator)
                 {
@@ -145,11 +145,11 @@ namespace Ixtelin.Daltevia.Settings
                         releaseLog += module.UpdateItem.ReleaseNotes;
 
                     string version = string.Empty;
-                    var sum = prevWorkList.WorkList.Find(p => p.UpdateItem.DisplayName.Equals(item.UpdateItem.DisplayName));
+                    var previousItem = prevWorkList.WorkList.Find(p => p.UpdateItem.DisplayName.Equals(item.UpdateItem.DisplayName));
                     // PackageVersion is preferred, and the plain Version is used when it is empty.
                     // A package new since the previous list keeps an empty version.
-                    if (sum != null)
-                        version = string.IsNullOrEmpty(sum.UpdateItem.PackageVersion) ? sum.UpdateItem.Version : sum.UpdateItem.PackageVersion;
+                    if (previousItem != null)
+                        version = string.IsNullOrEmpty(previousItem.UpdateItem.PackageVersion) ? previousItem.UpdateItem.Version : previousItem.UpdateItem.PackageVersion;
 
                     // Entries are appended to the caller's list, and the list is not cleared here.
                     packages.Add(new PackageUpdates()
@@ -180,9 +180,9 @@ namespace Ixtelin.Daltevia.Settings
                     {
                         // Non-device items take their installed version from the previous list by
                         // case-insensitive name. "-" marks items that were not there before.
-                        var sum = prevWorkList.WorkList.Find(p => p.UpdateItem.DisplayName.Equals(item.UpdateItem.DisplayName, StringComparison.OrdinalIgnoreCase));
-                        if (sum != null)
-                            version = sum.UpdateItem.Version;
+                        var previousItem = prevWorkList.WorkList.Find(p => p.UpdateItem.DisplayName.Equals(item.UpdateItem.DisplayName, StringComparison.OrdinalIgnoreCase));
+                        if (previousItem != null)
+                            version = previousItem.UpdateItem.Version;
                         else
                             version = "-";
                     }
@@ -242,20 +242,18 @@ namespace Ixtelin.Daltevia.Settings
             if (products.Count == 0)
                 return false;
 
-            string productName;
-            PackageUpdates sumItem;
+            PackageUpdates selectedPackage;
 
             // This works on UpdaterWorkList.Current directly and, unlike the other methods, never
             // triggers an update check.
             foreach (UpdaterWorkItem item in UpdaterWorkList.Current.WorkList)
             {
-                productName = item.UpdateItem.DisplayName;
                 if (item.UpdateItem.USBProductID == 0)
-                    sumItem = products.Find(p => p.ProductName.Equals(item.UpdateItem.DisplayName));
+                    selectedPackage = products.Find(p => p.ProductName.Equals(item.UpdateItem.DisplayName));
                 else
-                    sumItem = products.Find(p => p.Pid == item.UpdateItem.USBProductID && item.UpdateItem.InstallationPriority < p.Priority);
+                    selectedPackage = products.Find(p => p.Pid == item.UpdateItem.USBProductID && item.UpdateItem.InstallationPriority < p.Priority);
 
-                if (sumItem == null)
+                if (selectedPackage == null)
                 {
                     // Only Update and Bring_Your_Own_Firmware are cleared for unselected items.
                     // Any other action is left as it was.
@@ -266,7 +264,7 @@ namespace Ixtelin.Daltevia.Settings
                 }
                 // An empty CurrentVersion selects Bring_Your_Own_Firmware. The "-" placeholder
                 // from GetUpdateInfo is not empty, so it selects Update.
-                item.UpdateAction = sumItem.CurrentVersion == "" ? UpdaterWorkAction.Bring_Your_Own_Firmware : UpdaterWorkAction.Update;
+                item.UpdateAction = selectedPackage.CurrentVersion == "" ? UpdaterWorkAction.Bring_Your_Own_Firmware : UpdaterWorkAction.Update;
             }
             return true;
         }
@@ -294,18 +292,18 @@ namespace Ixtelin.Daltevia.Settings
 
             // A longer current list also counts as pending, because new items have no partner in
             // the join.
-            return (itemInstalled.Count() > 0 || (workList.WorkList.Count > prevWorkList.WorkList.Count)) ? true : false;
+            return itemInstalled.Count() > 0 || workList.WorkList.Count > prevWorkList.WorkList.Count;
         }
 
         public static bool CheckforPendingInstall(ref int[] Pids)
         {
             UpdaterWorkList workList = UpdateCurrentWorkList();
-            UpdaterWorkList prvworkList = UpdaterWorkList.Previous;
+            UpdaterWorkList prevWorkList = UpdaterWorkList.Previous;
 
             // Pids is reset first so every false return leaves an empty array.
             Pids = new int[0];
 
-            if (workList == null || prvworkList == null || workList.UpdatesCompleted >= workList.UpdatesRequired)
+            if (workList == null || prevWorkList == null || workList.UpdatesCompleted >= workList.UpdatesRequired)
             {
                 return false;
             }
@@ -316,7 +314,7 @@ namespace Ixtelin.Daltevia.Settings
                 pid = c.UpdateItem.USBProductID
             });
 
-            var prevCollection = prvworkList.WorkList.Select(p => new
+            var prevCollection = prevWorkList.WorkList.Select(p => new
             {
                 productName = p.UpdateItem.DisplayName,
                 pid = p.UpdateItem.USBProductID
@@ -393,9 +391,9 @@ namespace Ixtelin.Daltevia.Settings
             List<string> patchNotes = new List<string>();
 
             UpdaterWorkList workList = UpdateCurrentWorkList();
-            UpdaterWorkList prvworkList = UpdaterWorkList.Previous;
+            UpdaterWorkList prevWorkList = UpdaterWorkList.Previous;
 
-            if(workList == null || prvworkList == null)
+            if(workList == null || prevWorkList == null)
             {
                 return patchNotes;
             }
@@ -408,10 +406,10 @@ namespace Ixtelin.Daltevia.Settings
             if(items.Count() > 0)
             {
                 patchNotes.Add("- Ixtelin Synapse Framework");
-                foreach(UpdaterWorkItem itemsNote in items)
+                foreach(UpdaterWorkItem frameworkItem in items)
                 {
-                    if(!string.IsNullOrEmpty(itemsNote.UpdateItem.ReleaseNotes))
-                        patchNotes.Add(string.Format("{0}", itemsNote.UpdateItem.ReleaseNotes));
+                    if(!string.IsNullOrEmpty(frameworkItem.UpdateItem.ReleaseNotes))
+                        patchNotes.Add(frameworkItem.UpdateItem.ReleaseNotes);
                 }
                 patchNotes.Add(string.Empty);
             }
@@ -419,7 +417,7 @@ namespace Ixtelin.Daltevia.Settings
 
             // Single-device items are sorted by name, then priority. An item with empty notes is
             // skipped entirely, heading included.
-            var items2 = workList.WorkList.Where(c => c.UpdateItem.USBVidPidList.Count == 1 &&
+            var deviceItems = workList.WorkList.Where(c => c.UpdateItem.USBVidPidList.Count == 1 &&
                                                      (c.UpdateAction == UpdaterWorkAction.Update || c.UpdateAction == UpdaterWorkAction.Bring_Your_Own_Firmware)).
                                                      OrderBy(c => c.UpdateItem.DisplayName).ThenBy(c => c.UpdateItem.InstallationPriority).Select(c => new
                                                      {
@@ -428,14 +426,14 @@ namespace Ixtelin.Daltevia.Settings
                                                          action = c.UpdateAction,
                                                          patchNotes = c.UpdateItem.ReleaseNotes
                                                      });
-            if (items2.Count() > 0)
+            if (deviceItems.Count() > 0)
             {
-                foreach (var item in items2)
+                foreach (var item in deviceItems)
                 {
                     if (!string.IsNullOrEmpty(item.patchNotes))
                     {
                         patchNotes.Add(string.Format("- {0}", item.productName));
-                        patchNotes.Add(string.Format("{0}", item.patchNotes));
+                        patchNotes.Add(item.patchNotes);
                         patchNotes.Add(string.Empty);
                     }
                 }

@@ -212,11 +212,10 @@ namespace Ixtelin.Daltevia.Settings
 
             try
             {
-                MailAddress address = new MailAddress(txtUserName.Text);
+                new MailAddress(txtUserName.Text);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
                 SetError(new List<Control>() { txtUserName }, lblError);
                 return false;
             }
