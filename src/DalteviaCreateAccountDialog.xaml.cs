@@ -452,16 +452,16 @@ namespace Ixtelin.Daltevia.Settings
             }
 
 			// EULA
-			Run linkText = new Run(subscriptionAgreement);
-			Hyperlink hpl = new Hyperlink(linkText);
-			hpl.NavigateUri = new System.Uri(Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("URL_SUBSCRIPTION"));
-			hpl.RequestNavigate += new RequestNavigateEventHandler(Hyperlink_RequestNavigate);
+			Run subscriptionText = new Run(subscriptionAgreement);
+			Hyperlink subscriptionLink = new Hyperlink(subscriptionText);
+			subscriptionLink.NavigateUri = new System.Uri(Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("URL_SUBSCRIPTION"));
+			subscriptionLink.RequestNavigate += new RequestNavigateEventHandler(Hyperlink_RequestNavigate);
 
 			// Privacy
-			Run linkText2 = new Run(privacyPolicy);
-			Hyperlink hpl2 = new Hyperlink(linkText2);
-			hpl2.NavigateUri = new System.Uri(Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("URL_PRIVACYPOLICY"));
-			hpl2.RequestNavigate += new RequestNavigateEventHandler(Hyperlink_RequestNavigate);
+			Run privacyText = new Run(privacyPolicy);
+			Hyperlink privacyLink = new Hyperlink(privacyText);
+			privacyLink.NavigateUri = new System.Uri(Daltevia.Settings.Resources.Cultures.Resources.ResourceManager.GetString("URL_PRIVACYPOLICY"));
+			privacyLink.RequestNavigate += new RequestNavigateEventHandler(Hyperlink_RequestNavigate);
 
 
             var margin = 0;
@@ -473,13 +473,13 @@ namespace Ixtelin.Daltevia.Settings
 				margin = 5;
 			}
 
-			TextBlock tb = new TextBlock(hpl);
-			tb.Margin = new Thickness(margin, 5, 0, 0);
-			tb.FontSize = 9;
+			TextBlock subscriptionBlock = new TextBlock(subscriptionLink);
+			subscriptionBlock.Margin = new Thickness(margin, 5, 0, 0);
+			subscriptionBlock.FontSize = 9;
 
-			TextBlock tb2 = new TextBlock(hpl2);
-			tb2.Margin = new Thickness(margin, 5, 0, 0);
-			tb2.FontSize = 9;
+			TextBlock privacyBlock = new TextBlock(privacyLink);
+			privacyBlock.Margin = new Thickness(margin, 5, 0, 0);
+			privacyBlock.FontSize = 9;
 
 			string currentSentence = "";
 
@@ -491,7 +491,7 @@ namespace Ixtelin.Daltevia.Settings
 				if (i == startIndexSub)
 				{
 					this.CreateLabel(currentSentence);
-					wpAgreement.Children.Add(tb);
+					wpAgreement.Children.Add(subscriptionBlock);
 					// Skips the rest of the term; the loop's i++ adds the final step. Example: a
 					// term of length 5 at index 9 sets i to 13, and the next pass reads index 14,
 					// the first character after it.
@@ -502,7 +502,7 @@ namespace Ixtelin.Daltevia.Settings
 				else if (i == startIndexPolicy)
 				{
 					this.CreateLabel(currentSentence);
-					wpAgreement.Children.Add(tb2);
+					wpAgreement.Children.Add(privacyBlock);
 					i += privacyPolicy.Length - 1;
 					currentSentence = "";
 				}
