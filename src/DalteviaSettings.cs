@@ -331,9 +331,9 @@ namespace Ixtelin.Daltevia.Settings
             int[] pids = new int[itemsToInstall.Count()];
 
             int index = 0;
-            foreach (var pid in itemsToInstall)
+            foreach (var item in itemsToInstall)
             {
-                int p = (int)pid.pid;
+                int p = (int)item.pid;
                 // A PID that is not positive after the cast leaves its slot at 0. The index still
                 // advances, so the array length always equals the number of new items.
                 if (p > 0)
